@@ -1,0 +1,8 @@
+using Cyai.ProjectTEK.CommandFrame;
+
+namespace Evvalix
+{
+    public class RiceCookerResult : TaskResult
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Cyai.ProjectTEK.CommandFrame;
+
+namespace Evvalix
+{
+    public class TaskResult : CmdRunResultBase
+    {
+        public string Data { get; set; }
+    }
+}
