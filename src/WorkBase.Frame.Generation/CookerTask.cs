@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Jaldetec.ProjectTEK.CommandFrame;
+using Cyai.ProjectTEK.CommandFrame;
 using Communication;
 using System.Diagnostics;
 using System.Windows.Forms;

@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using Cyai.AutomationWorkBase.Frame.Log;
 using System.Media;
 
-using CommonTool;
 
 namespace Evvalix
 {

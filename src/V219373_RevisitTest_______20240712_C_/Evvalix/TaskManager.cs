@@ -63,7 +63,7 @@ namespace Evvalix
         {
             get
             {
-                return Path.Combine(Application.StartupPath, "Task\\");
+                return Path.Combine(Application.StartupPath, "Task");
             }
         }
 
