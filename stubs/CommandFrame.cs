@@ -14,15 +14,9 @@ namespace Cyai.ProjectTEK.CommandFrame
         public RegisterCommandAttribute(string name, string description, params string[] parameterNames)
         {
             Name = name;
-            Description = description;
-            ParameterNames = parameterNames;
         }
 
         public string Name { get; private set; }
-
-        public string Description { get; private set; }
-
-        public string[] ParameterNames { get; private set; }
     }
 
     public class CmdRunResultBase

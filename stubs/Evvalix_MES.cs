@@ -13,13 +13,13 @@ namespace Evvalix_MES
             return _instance ?? (_instance = new PcbInfo());
         }
 
-        public int CutLength { get; set; } = int.Parse(ConfigurationManager.AppSettings["CutLength"]);
+        public int CutLength { get; } = int.Parse(ConfigurationManager.AppSettings["CutLength"]);
 
-        public int SnLength { get; set; } = int.Parse(ConfigurationManager.AppSettings["SnLength"]);
+        public int SnLength { get; } = int.Parse(ConfigurationManager.AppSettings["SnLength"]);
     }
 
     public static class SystemConfig
     {
-        public static string CurrentDataPath { get; set; } = ConfigurationManager.AppSettings["CurrentDataPath"];
+        public static string CurrentDataPath { get; } = ConfigurationManager.AppSettings["CurrentDataPath"];
     }
 }

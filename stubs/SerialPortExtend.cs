@@ -13,10 +13,10 @@ namespace Communication
         private SerialPort _port;
 
         /// <summary>How long Received waits for a reply to begin, in ms.</summary>
-        public int ReplyTimeout { get; set; } = 500;
+        private const int ReplyTimeout = 500;
 
         /// <summary>How long the line must stay quiet before a reply counts as complete, in ms.</summary>
-        public int QuietTime { get; set; } = 30;
+        private const int QuietTime = 30;
 
         public bool IsOpen => _port != null && _port.IsOpen;
 

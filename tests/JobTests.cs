@@ -312,6 +312,15 @@ public class JobTests
             Assert.True(external.SetResetLamp);
             EC8001.Operate("DI 1 0");
 
+            EC8001.Operate("DI 4 1");
+            Station.Until(() => ExternalTask.RunningType == ExternalTask.RunType.Manual);
+            EC8001.Operate("DI 5 1");
+            Station.Until(() => ExternalTask.RunningType == ExternalTask.RunType.Auto);
+            EC8001.Operate("DI 18 1");
+            Station.Until(() => CookerTask.LidOpenedSensor);
+            EC8001.Operate("DI 18 0");
+            Station.Until(() => !CookerTask.LidOpenedSensor);
+
             EC8001.Operate("DI 2 0");
             Station.Until(() => eStops == 1);
             Assert.Equal(ExternalTask.MachineStatus.E_Stop, ExternalTask.MachineState);
@@ -343,12 +352,22 @@ public class JobTests
             Station.Until(() => Alarm.Alarms.Count == 0);
             Station.Until(() => !station.External.SetRedLight);
             Assert.Single(alarms);
+
+            EC8001.Operate("DI 6 0");
+            Thread.Sleep(300);
+            Assert.Single(alarms);
+            station.External.SetSafetyLamp = true;
+            Station.Until(() => alarms.Contains("光栅被遮挡！"));
+            EC8001.Operate("DI 6 1");
+            Station.Until(() => Alarm.Alarms.Count == 0);
         }
         finally
         {
             station.External.StopCheckSensorTimeout();
             station.External.MachineAlarming -= onAlarm;
+            station.External.SetSafetyLamp = false;
             EC8001.Operate("DI 20 1");
+            EC8001.Operate("DI 6 1");
         }
     }
 }

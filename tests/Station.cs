@@ -82,10 +82,17 @@ public class Station : IDisposable
         var watch = Stopwatch.StartNew();
         while (watch.ElapsedMilliseconds < timeout)
         {
-            var form = Application.OpenForms.OfType<T>().FirstOrDefault(p => p.Visible && (match == null || match(p)));
-            if (form != null)
+            try
             {
-                return form;
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(p => p.Visible && (match == null || match(p)));
+                if (form != null)
+                {
+                    return form;
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                // a window opened or closed while the list was read: read it again
             }
             Thread.Sleep(50);
         }

@@ -68,10 +68,11 @@ namespace Evvalix
             PointF[] curve;
             lock (points)
             {
-                var max = Math.Max(1, points.DefaultIfEmpty().Max(p => (int)p));
+                var max = Math.Max(1, points.DefaultIfEmpty().Max(p => (int)p) * 5 / 4);
                 var step = (chart.Width - 20f) / Math.Max(1, points.Count - 1);
                 curve = points.Select((p, i) => new PointF(10 + i * step, chart.Height - 10 - p * (chart.Height - 20f) / max)).ToArray();
             }
+            e.Graphics.DrawString($"{Text}  {Data}", Font, Brushes.Black, 10, 10);
             if (curve.Length > 1)
             {
                 e.Graphics.DrawLines(Pens.Blue, curve);
