@@ -50,7 +50,14 @@ namespace Cyai.AutomationWork.Base.LCT.EC8001
                     string line;
                     while ((line = Console.In.ReadLine()) != null)
                     {
-                        Operate(line);
+                        try
+                        {
+                            Operate(line);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.Error.WriteLine(line + ": " + ex.Message);
+                        }
                     }
                 }) { IsBackground = true }.Start();
             }

@@ -35,7 +35,7 @@ static class CookerSim
                 {
                     if (words.Length == 2 && words[0] == "code") code = words[1];
                     else if (words.Length == 2 && words[0] == "version") texts[0] = words[1];
-                    else if (words.Length == 2 && values.ContainsKey(words[0])) values[words[0]] = int.Parse(words[1]);
+                    else if (words.Length == 2 && values.ContainsKey(words[0]) && int.TryParse(words[1], out var value)) values[words[0]] = value;
                     else Console.Error.WriteLine("unknown: " + line);
                 }
             }
