@@ -25,6 +25,14 @@ public class JobTests
         Assert.EndsWith("Task/RevisitTest.ini", program.StandardOutput.ReadLine());
         program.Kill();
 
+        // a double-start button held while homing: its warning box, the day's log, exit 1
+        program = Station.Start("mono", $"{Station.Root}/src/bin/Debug/net48/RevisitTest.exe {station.Write("Delay|10")}");
+        program.StandardInput.WriteLine("DI 3 1");
+        Station.Until(() => Station.Start("xdotool", "search --name . getwindowname %@").StandardOutput.ReadToEnd().Contains("警告"), 20000);
+        Station.Until(() => Station.Start("xdotool", "search --name ^OK$ mousemove --window %1 10 10 click 1").WaitForExit(5000) && program.WaitForExit(500), 20000);
+        Assert.Equal(1, program.ExitCode);
+        Assert.Contains("[ExternalTask] System.Exception: IN1-3\t双手启动左按钮状态不是初始位置", Station.DayLog);
+
         program = Station.Start("mono", $"{Station.Root}/src/bin/Debug/net48/RevisitTest.exe {station.Write("Delay|10")}");
         Assert.Contains(station.Dir, program.StandardOutput.ReadLine());
         Assert.Contains("启动", program.StandardOutput.ReadLine());

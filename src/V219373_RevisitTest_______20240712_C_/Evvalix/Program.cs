@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using Cyai.AutomationWorkBase.Frame.Log;
 
 namespace Evvalix
 {
@@ -43,7 +45,16 @@ namespace Evvalix
                 return 1;
             }
 
-            external.Ini();
+            try
+            {
+                external.Ini();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                LogNetManager.LogNet.WriteException(external.GetType().Name, ex);
+                return 1;
+            }
             external.StartCheckSensorTimeout();
             Console.WriteLine("治具已复位，请按启动按钮");
             startPressed.Wait();
