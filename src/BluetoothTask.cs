@@ -216,7 +216,7 @@ namespace Evvalix
                     else
                     {
                         result.IsSuccess = false;
-                        return result;
+                        continue;
                     }
                 }
                 result.IsSuccess = false;

@@ -32,8 +32,8 @@ namespace Cyai.AutomationWork.Base.LCT.EC8001
 
         static EC8001()
         {
-            // At rest: E-stop released, light curtain clear, cylinders on their origins, doors closed.
-            foreach (var address in new[] { 2, 6, 8, 10, 12, 14, 16, 20, 21 })
+            // At rest: E-stop released, light curtain clear, cylinders on their origins, the lid down, doors closed.
+            foreach (var address in new[] { 2, 6, 8, 10, 12, 14, 16, 19, 20, 21 })
             {
                 inputs[address] = true;
             }
@@ -93,6 +93,8 @@ namespace Cyai.AutomationWork.Base.LCT.EC8001
             {
                 while (scanDI)
                 {
+                    // one interval before each scan, so that a handler subscribed just after the start sees the inputs at rest
+                    Thread.Sleep(intervalMs);
                     var changed = new List<IOUnitInfo>();
                     for (int i = 0; i < Count; i++)
                     {
@@ -106,7 +108,6 @@ namespace Cyai.AutomationWork.Base.LCT.EC8001
                     {
                         Call(() => { InputStatusChanged?.Invoke(null, new IOUnitInfoEventArgs { ChangedIOs = changed }); return true; });
                     }
-                    Thread.Sleep(intervalMs);
                 }
             }) { IsBackground = true }.Start();
         }

@@ -129,16 +129,21 @@ public class JobTests
     [Fact]
     public void LidOpensAndClosesWithItsCurrentChartAndLog()
     {
+        // a lid that does not close in time fails, and the operator's close box only hides the chart
         station.Cooker("lidtime 100000");
-        station.Run("CloseLid|OK,300");
+        var run = station.RunAsync("CloseLid|OK,3000");
+        var chart = Station.WaitForm<FrmCurrentDataChart>();
+        chart.Invoke(new Action(chart.Close));
+        Assert.False(run.Result.Single().Result);
         station.Cooker("lidtime 300");
-        var chart = System.Threading.Tasks.Task.Run(() => Station.WaitForm<FrmCurrentDataChart>());
-        var steps = station.Run("LidAdjusting|OK,1", "OpenLid|OK,3000", "CloseLid|OK,1000", "RecordAD|OK");
+        var shown = System.Threading.Tasks.Task.Run(() => Station.WaitForm<FrmCurrentDataChart>());
+        var steps = station.Run("LidAdjusting|OK,1", "CloseLid|OK,1000", "OpenLid|OK,3000", "CloseLid|OK,1000", "RecordAD|OK");
         Assert.All(steps, p => Assert.True(p.Result, p.CommandName));
-        Assert.False(chart.Result.Visible);
+        Assert.Same(chart, shown.Result);
+        Assert.False(chart.Visible);
         var log = station.CurrentLog;
         Assert.Matches("开盖电流,250,.*,0\r\n", log);
-        Assert.Matches("关盖电流,250,", log);
+        Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(log, "关盖电流,250,").Count);
         Assert.Contains("锅盖AD_Max,3000\r\n锅盖AD_Min,1000", log);
     }
 
@@ -292,6 +297,22 @@ public class JobTests
         Assert.True(station.External.GetWeightSensor1);
 
         Assert.False(station.Run("ReadPluse|OK,100,10").Single().Result);
+
+        // the light curtain blocked while the weight is picked up holds the cylinders
+        var pick = station.RunAsync("PlaceWeight5Kg|OK", "Delay|500");
+        Station.Until(() => station.External.GetUpDownSensor2, 10000);
+        EC8001.Operate("DI 6 0");
+        try
+        {
+            Thread.Sleep(1500);
+            Assert.False(station.External.GetUpDownSensor1);
+        }
+        finally
+        {
+            EC8001.Operate("DI 6 1");
+        }
+        Assert.All(pick.Result, p => Assert.True(p.Result, p.CommandName));
+        Assert.True(station.External.GetWeightSensor1);
     }
 
     [Fact]
@@ -310,6 +331,10 @@ public class JobTests
             Assert.True(external.GoHomeState);
             Station.Until(() => external.SetGreenLight);
             Station.Until(() => !external.SetGreenLight);
+            Station.Until(() => external.SetGreenLight);
+            ExternalTask.MachineState = ExternalTask.MachineStatus.Running;
+            Thread.Sleep(700);
+            Assert.True(external.SetGreenLight && external.SetStartLamp);
 
             EC8001.Operate("DI 0 1");
             Station.Until(() => starts == 1);
@@ -334,6 +359,18 @@ public class JobTests
             Assert.Equal(ExternalTask.MachineStatus.E_Stop, ExternalTask.MachineState);
             EC8001.Operate("DI 2 1");
             Station.Until(() => ExternalTask.MachineState == ExternalTask.MachineStatus.Ready);
+
+            // other inputs are handled while the E-stop is held, and a failed homing after it is shown and logged
+            EC8001.Operate("DI 2 0");
+            Station.Until(() => eStops == 2);
+            EC8001.Operate("DI 4 0");
+            Station.Until(() => ExternalTask.RunningType == ExternalTask.RunType.Manual);
+            EC8001.Operate("DI 3 1");
+            EC8001.Operate("DI 2 1");
+            Station.AnswerBox("IN1-3");
+            Assert.Contains("[ExternalTask] System.Exception: IN1-3", Station.DayLog);
+            EC8001.Operate("DI 3 0");
+            external.Ini();
         }
         finally
         {

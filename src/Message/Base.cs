@@ -74,7 +74,7 @@ namespace Evvalix.Message
 
         public bool Compare(byte[] datas)
         {
-            if (datas[0] == 0xF2 && Func1 == datas[1] && Func2 == datas[2] && DataLength == datas[3])
+            if (datas.Length > DataLength + 4 && datas[0] == 0xF2 && Func1 == datas[1] && Func2 == datas[2] && DataLength == datas[3])
             {
                 if (datas.Skip(DataLength + 4).Take(1).First() == CheckSum)
                 {

@@ -457,7 +457,7 @@ namespace Evvalix
 
                 if (result.IsSuccess)
                 {
-                    OnLidClosing(timeout);
+                    result.IsSuccess = OnLidClosing(timeout).IsSuccess;
                 }
 
                 return result;
@@ -494,7 +494,7 @@ namespace Evvalix
 
                 frmCurrentDataChart.Title = "锅盖开启电流曲线图";
 
-                while (LidState != LidStateMode.Stopped && !LidOpenedSensor)
+                do
                 {
                     LidOpening?.Invoke(this, new EventArgs());
 
@@ -512,7 +512,7 @@ namespace Evvalix
                         result.CmdException = new Exception("执行锅盖开启任务超时");
                         break;
                     }
-                }
+                } while (LidState != LidStateMode.Stopped && !LidOpenedSensor);
 
                 Thread.Sleep(500);
 
@@ -540,7 +540,7 @@ namespace Evvalix
         /// 锅盖关闭过程中
         /// </summary>
         /// <param name="timeout"></param>
-        private void OnLidClosing(int timeout)
+        private RiceCookerResult OnLidClosing(int timeout)
         {
             try
             {
@@ -555,7 +555,7 @@ namespace Evvalix
 
                 List<short> currentRecords = new List<short>();
 
-                while (LidState != LidStateMode.Stopped || !LidClosedSensor)
+                do
                 {
                     LidClosing?.Invoke(this, new EventArgs());
 
@@ -571,12 +571,14 @@ namespace Evvalix
                         result.CmdException = new Exception("执行锅盖关闭任务超时");
                         break;
                     }
-                }
+                } while (LidState != LidStateMode.Stopped || !LidClosedSensor);
 
                 frmCurrentDataChart.CloseChart();
 
                 //记录锅盖合盖电流数据
                 CurrentDataLog("关盖电流", string.Join(",", currentRecords));
+
+                return result;
             }
             catch (Exception)
             {

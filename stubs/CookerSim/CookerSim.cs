@@ -87,7 +87,7 @@ static class CookerSim
 
     static string Module(string command)
     {
-        var devices = new[] { "EVX_1A2B3C", "EVX_" + code, "EVX_7A8B9C" };
+        var devices = new[] { "EVX_1A2B3C", "Band:4", "EVX_" + code, "EVX_7A8B9C" };
         if (command == "AT+INQ")
         {
             return string.Concat(devices.Select((name, i) => $"{i}:{name}\r\n")) + "OK";

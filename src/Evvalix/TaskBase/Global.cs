@@ -26,10 +26,13 @@ namespace Evvalix
             get { return _MachineStatus; }
             set
             {
-                _MachineStatus = value;
-                if (MachineStatusChanged!=null)
+                lock (lampLock)
                 {
-                    MachineStatusChanged(null, new EventArgs());
+                    _MachineStatus = value;
+                    if (MachineStatusChanged!=null)
+                    {
+                        MachineStatusChanged(null, new EventArgs());
+                    }
                 }
             }
         }
@@ -100,6 +103,8 @@ namespace Evvalix
         private static ExternalTask externalTask;
         private static readonly object obj = new object();
         private static readonly object alarmLock = new object();
+        private static readonly object lampLock = new object();
+        private int readyBlinks;
 
         public event EventHandler<MachineAlarmEventArgs> MachineAlarming;
         public bool IsAlarm { get; set; }
@@ -133,15 +138,13 @@ namespace Evvalix
                              SetResetLamp = true;
                              break;
                          case MachineStatus.Ready:
+                             var blinker = ++readyBlinks;
                              Task.Run(() =>
                              {
-                                 while (MachineState==MachineStatus.Ready)
+                                 while (Blink(blinker, true))
                                  {
-                                     SetGreenLight = true;
-                                     SetStartLamp = true;
                                      Thread.Sleep(500);
-                                     SetGreenLight = false;
-                                     SetStartLamp = false;
+                                     Blink(blinker, false);
                                      Thread.Sleep(500);
                                  }                                 
                              });
@@ -158,6 +161,23 @@ namespace Evvalix
             catch (Exception)
             {
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// 就绪闪烁：仍是这一次就绪时才亮灭绿灯与启动灯
+        /// </summary>
+        private bool Blink(int blinker, bool on)
+        {
+            lock (lampLock)
+            {
+                if (MachineState != MachineStatus.Ready || blinker != readyBlinks)
+                {
+                    return false;
+                }
+                SetGreenLight = on;
+                SetStartLamp = on;
+                return true;
             }
         }
 
@@ -216,7 +236,17 @@ namespace Evvalix
                                 E_StopButtonDown(this, new EventArgs());
                             }
                             MachineState = MachineStatus.E_Stop;
-                            Ini();
+                            Task.Run(() =>
+                            {
+                                try
+                                {
+                                    Ini();
+                                }
+                                catch (Exception ex)
+                                {
+                                    EC8001_ReturnValueException(this, ex);
+                                }
+                            });
                         }
                         else
                         {
@@ -248,6 +278,9 @@ namespace Evvalix
                         RunningType = RunType.Auto;
                         break;
                     case InputName.双手启动按钮右:
+                        break;
+                    case InputName.光栅传感器:
+                        _IsSafetySensor = !io.State;
                         break;
                     case InputName.锅盖开启状态感应上:
                         CookerTask.LidOpenedSensor = io.State;

@@ -21,6 +21,15 @@ namespace Evvalix
             StartPosition = FormStartPosition.CenterScreen;
             Controls.Add(chart);
             chart.Paint += Chart_Paint;
+            FormClosing += (sender, e) =>
+            {
+                //关闭框只隐藏窗口，下次测试仍用此窗口
+                if (e.CloseReason == CloseReason.UserClosing)
+                {
+                    e.Cancel = true;
+                    Hide();
+                }
+            };
         }
 
         public string Title { get { return Text; } set { OnUI(() => Text = value); } }
