@@ -365,11 +365,11 @@ public class JobTests
             Station.Until(() => eStops == 2);
             EC8001.Operate("DI 4 0");
             Station.Until(() => ExternalTask.RunningType == ExternalTask.RunType.Manual);
-            EC8001.Operate("DI 3 1");
+            EC8001.Operate("DI 1 1");
             EC8001.Operate("DI 2 1");
-            Station.AnswerBox("IN1-3");
-            Assert.Contains("[ExternalTask] System.Exception: IN1-3", Station.DayLog);
-            EC8001.Operate("DI 3 0");
+            Station.AnswerBox("IN1-2");
+            Station.Until(() => Directory.Exists("log") && Station.DayLog.Contains("[ExternalTask] System.Exception: IN1-2"));
+            EC8001.Operate("DI 1 0");
             external.Ini();
         }
         finally
