@@ -749,9 +749,7 @@ namespace Evvalix
         {
             try
             {
-                RiceCookerResult result = new RiceCookerResult();
-
-                result = Stir(motor.StirForward((byte)dutyfactor), (byte)dutyfactor, "锅铲正转");
+                RiceCookerResult result = Stir(motor.StirForward((byte)dutyfactor), (byte)dutyfactor, "锅铲正转");
 
                 return result;
             }
@@ -765,9 +763,7 @@ namespace Evvalix
         [RegisterCommand("StirCCW", "锅铲反转", "预期结果", "转动因数")]
         public RiceCookerResult StirCCW(string expectation, int dutyfactor)
         {
-            RiceCookerResult result = new RiceCookerResult();
-
-            result = Stir(motor.StirInversion((byte)dutyfactor), (byte)dutyfactor, "锅铲反转");
+            RiceCookerResult result = Stir(motor.StirInversion((byte)dutyfactor), (byte)dutyfactor, "锅铲反转");
             return result;
         }
 

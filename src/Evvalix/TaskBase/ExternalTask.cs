@@ -855,32 +855,32 @@ namespace Evvalix
                 {
                     if (EC8001.GetDI(6))
                     {
-                        Alarm alarml1 = new Alarm(false, "光栅被遮挡！");
+                        new Alarm(false, "光栅被遮挡！");
                     }
                     else
                     {
                         if (SetSafetyLamp)
                         {
-                            Alarm alarml1 = new Alarm(true, "光栅被遮挡！");
+                            new Alarm(true, "光栅被遮挡！");
                         }
                     }
 
                     if (EC8001.GetDI(20))
                     {
-                        Alarm alarml1 = new Alarm(false, "左安全门被打开！");
+                        new Alarm(false, "左安全门被打开！");
                     }
                     else
                     {
-                        Alarm alarml1 = new Alarm(true, "左安全门被打开！");
+                        new Alarm(true, "左安全门被打开！");
                     }
 
                     if (EC8001.GetDI(21))
                     {
-                        Alarm alarml1 = new Alarm(false, "右安全门被打开！");
+                        new Alarm(false, "右安全门被打开！");
                     }
                     else
                     {
-                        Alarm alarml1 = new Alarm(true, "右安全门被打开！");
+                        new Alarm(true, "右安全门被打开！");
                     }
                 }
             });
@@ -904,7 +904,7 @@ namespace Evvalix
                         }
                         if (valveWatch.ElapsedMilliseconds>=_SensorTimeout)
                         {
-                            Alarm alarm = new Alarm(true, sensorName + "未到位！");
+                            new Alarm(true, sensorName + "未到位！");
                             return;
                         }
                     }
@@ -915,7 +915,7 @@ namespace Evvalix
                             valveWatch.Stop();
                             valveWatch = null;
                         }
-                        Alarm alarm = new Alarm(false, sensorName + "未到位！");
+                        new Alarm(false, sensorName + "未到位！");
                         return;
                     }
                 }
@@ -1148,9 +1148,8 @@ namespace Evvalix
         {
             try
             {
-                ExternalTaskResult result = new ExternalTaskResult();
                 int pulse1 = (int)EC8001.GetPulse(1, 1);
-                result = Compare(pulse1, hiLimit, loLimit);
+                ExternalTaskResult result = Compare(pulse1, hiLimit, loLimit);
                 result.Data = pulse1.ToString();
                 return result;
             }
@@ -1165,7 +1164,6 @@ namespace Evvalix
         {
             try
             {
-                ExternalTaskResult result = new ExternalTaskResult();
                 EC8001.ClearPulse(1, 1);
                 EC8001.GetPulse(1, 1);
                 return new ExternalTaskResult { IsSuccess = true, Data = "Finish" };
