@@ -72,7 +72,7 @@ public class JobTests
         EventHandler<CommandExecutingEventArgs> onExecuting = (sender, e) => executing++;
         station.Manager.ComandExecutionAllCompleted += onEnd;
         station.Manager.CommandExecuting += onExecuting;
-        EC8001.SetDO(1, 17, true);
+        station.External.SetPowerOn = true;
 
         var steps = station.Run("Delay|10", "ReadWeight|OK,1,0", "Delay|20");
         station.Manager.ComandExecutionAllCompleted -= onEnd;

@@ -726,7 +726,7 @@ namespace Evvalix
                 SetSwitchOnValve = false;
                 SetPowerOn = false;
                 System.Threading.Thread.Sleep(50);
-            } while (!EC8001.GetDI(2));
+            } while (!GetBtnEStop);
         }
 
 
@@ -853,7 +853,7 @@ namespace Evvalix
                 _IsCheckSensorTimeout = true;
                 while (_IsCheckSensorTimeout)
                 {
-                    if (EC8001.GetDI(6))
+                    if (GetSafetySensor)
                     {
                         new Alarm(false, "光栅被遮挡！");
                     }
@@ -865,7 +865,7 @@ namespace Evvalix
                         }
                     }
 
-                    if (EC8001.GetDI(20))
+                    if (GetSafetyDoor1)
                     {
                         new Alarm(false, "左安全门被打开！");
                     }
@@ -874,7 +874,7 @@ namespace Evvalix
                         new Alarm(true, "左安全门被打开！");
                     }
 
-                    if (EC8001.GetDI(21))
+                    if (GetSafetyDoor2)
                     {
                         new Alarm(false, "右安全门被打开！");
                     }
@@ -1053,7 +1053,7 @@ namespace Evvalix
                 do
                 {
 
-                    while (!EC8001.GetDI(6))
+                    while (!GetSafetySensor)
                     {
                         SetRightValve = false;
                         Thread.Sleep(1);
@@ -1071,7 +1071,7 @@ namespace Evvalix
                 SetUpValve = false;
                 do
                 {
-                    while (!EC8001.GetDI(6))
+                    while (!GetSafetySensor)
                     {
                         SetDownValve = false;
                         Thread.Sleep(1);
