@@ -175,13 +175,13 @@ namespace Evvalix
             {
                 BluetoothTaskResult result = new BluetoothTaskResult();
                 //获取到标签上机器的名字
-                FrmScanner frmScanner1 = FrmScanner.CreateInstance();
+                FrmScanner frmScanner = FrmScanner.CreateInstance();
                 foreach (string temp in bluetoothNames)
                 {
                     var arr = temp.Split(new char[] { ':' });
                     if (arr.Length ==2)
                     {
-                        if (arr[1].Contains(frmScanner1.Barcode))
+                        if (arr[1].Contains(frmScanner.Barcode))
                         {
                             int count = 0;
                             bool isFinsh = false;
@@ -198,8 +198,8 @@ namespace Evvalix
                                     result.Data = "无响应";
                                     return result;
                                 }
-                                string[] aa = str1.Split(new char[] { '\r', '\n' });
-                                isFinsh = aa.Where(p => p.Contains("+DISCONNECT")).Count() == 0 ? true : false;
+                                string[] replyLines = str1.Split(new char[] { '\r', '\n' });
+                                isFinsh = replyLines.Where(p => p.Contains("+DISCONNECT")).Count() == 0 ? true : false;
                                 if (count > repeatNum)
                                 {
                                     result.IsSuccess = false;
@@ -228,12 +228,12 @@ namespace Evvalix
                 throw;
             }
         }
-        private BluetoothTaskResult SendBluetoothMessage(string meg)
+        private BluetoothTaskResult SendBluetoothMessage(string message)
         {
             try
             {
                 BluetoothTaskResult result = new BluetoothTaskResult();
-                serialPort.Send(meg);
+                serialPort.Send(message);
                 string str = Encoding.ASCII.GetString(serialPort.Received());
                 if (str.Contains("OK"))
                 {

@@ -369,7 +369,7 @@ namespace Evvalix
             }
         }
 
-        private RiceCookerResult CommonSN(byte[] senddDtas, string sn)
+        private RiceCookerResult CommonSN(byte[] sendDatas, string sn)
         {
             try
             {
@@ -377,7 +377,7 @@ namespace Evvalix
 
                 for (int i = 0; i < 3; i++)
                 {
-                    serialPort.Send(senddDtas);
+                    serialPort.Send(sendDatas);
 
                     byte[] buffer = serialPort.Received();
 

@@ -41,12 +41,12 @@ namespace Evvalix
             try
             {
                 LogNetManager.LogNet = new LogNet(".//log", GenerateMode.ByEveryDay);
-                var ekCooker = BluetoothTask.CreateInstance();
-                var ekController = CookerTask.CreateInstance(ekCooker.serialPort);
-                var ekExternal = ExternalTask.CreateInstance();
+                var bluetoothTask = BluetoothTask.CreateInstance();
+                var cookerTask = CookerTask.CreateInstance(bluetoothTask.serialPort);
+                var externalTask = ExternalTask.CreateInstance();
                 _CommandsManager = new CommandsManager(
-                    new object[] { ekCooker, ekController, ekExternal },
-                    new Type[] { ekCooker.GetType(), ekController.GetType(), ekExternal.GetType()
+                    new object[] { bluetoothTask, cookerTask, externalTask },
+                    new Type[] { bluetoothTask.GetType(), cookerTask.GetType(), externalTask.GetType()
                 });
             }
             catch (Exception)

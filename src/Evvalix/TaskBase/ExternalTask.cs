@@ -937,20 +937,20 @@ namespace Evvalix
             {
                 ExternalTaskResult result = new ExternalTaskResult();                
                 
-                var productSN = Evvalix_MES.PcbInfo.CreateInstance();
-                FrmScanner getProductSN = FrmScanner.CreateInstance();
-                getProductSN.Title = "请扫描产品自身条码：";
-                getProductSN.Intercept = true;
-                getProductSN.TotalLength = productSN.CutLength;
-                getProductSN.TargetLength = productSN.SnLength;
-                if (getProductSN.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                var pcbInfo = Evvalix_MES.PcbInfo.CreateInstance();
+                FrmScanner frmScanner = FrmScanner.CreateInstance();
+                frmScanner.Title = "请扫描产品自身条码：";
+                frmScanner.Intercept = true;
+                frmScanner.TotalLength = pcbInfo.CutLength;
+                frmScanner.TargetLength = pcbInfo.SnLength;
+                if (frmScanner.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     result.IsSuccess = false;
                     return result;
                 }
                 else
                 {
-                    CookerTask.ProductSN = getProductSN.Barcode;
+                    CookerTask.ProductSN = frmScanner.Barcode;
                 }
                 //等待双手按下
                 do
@@ -1180,16 +1180,16 @@ namespace Evvalix
             try
             {
                 ExternalTaskResult result = new ExternalTaskResult();
-                short ba1 = EC8001.GetAI(1, 1);
+                short analogValue = EC8001.GetAI(1, 1);
                 int h = 32745;
                 int l = 6520;
                 double coe = 10d / (h - l);
-                double du = (ba1 - l) * coe;
-                if (loLimit < du && du < hiLimit)
+                double displacement = (analogValue - l) * coe;
+                if (loLimit < displacement && displacement < hiLimit)
                 {
                     result.IsSuccess = true;
                 }
-                result.Data = du.ToString("0.000");
+                result.Data = displacement.ToString("0.000");
                 return result;
             }
             catch (Exception)
