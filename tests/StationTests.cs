@@ -6,13 +6,13 @@ using Cyai.AutomationWork.Base.LCT.EC8001;
 using Evvalix;
 using Xunit;
 
-/// <summary>One test a job of the station, through TaskManager as the program joins it.</summary>
+/// <summary>The station's steps, panel and alarms, through TaskManager as the program joins it.</summary>
 [Collection("station")]
-public class JobTests
+public class StationTests
 {
     private readonly Station station;
 
-    public JobTests(Station station)
+    public StationTests(Station station)
     {
         this.station = station;
         CookerTask.ProductSN = "EVX" + DateTime.Now.Ticks;
